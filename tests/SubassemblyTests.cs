@@ -53,6 +53,8 @@ namespace Tests
       Assert.Equal("Draw" + FilledInNames + "\n", RunExample(folder, "Draw", 0));
       File.SetLastWriteTime(template, File.GetLastWriteTime(proxyDll).AddMinutes(1));
       Assert.Equal("Edited" + FilledInNames + "\n", RunExample(folder, "Draw", 0));
+      File.Delete(template);
+      Assert.Equal("Edited" + FilledInNames + "\n", RunExample(folder, "Draw", 0));
     }
 
     [Fact]

@@ -38,6 +38,7 @@ namespace Subassembly
         }
         else
         {
+          InitializeMethods(compiledAssemblyFile);
           return;
         }
       }
